@@ -1010,6 +1010,7 @@ namespace DataLayer
                 {
                     i = SqlHelper.ExecuteNonQuery(con, CommandType.Text, query);
                 }
+                result = ((int)QueryResult.SUCCESS).ToString();
             }
             catch (Exception ex)
             {
