@@ -340,19 +340,19 @@ namespace DataLayer
             FileInfo fi = null;
             if (option == 0)
             {
-                fi = new FileInfo(path + "\\Database\\sql.sql");
+                fi = new FileInfo(Path.Combine(path, "Database", "sql.sql"));
             }
             else if (option == 1)
             {
-                fi = new FileInfo(path + "\\Database\\data.sql");
+                fi = new FileInfo(Path.Combine(path, "Database", "data.sql"));
             }
             else if (option == 2)
             {
-                fi = new FileInfo(path + "\\Database\\PT_data.sql");
+                fi = new FileInfo(Path.Combine(path, "Database", "PT_data.sql"));
             }
             else if (option == 3)
             {
-                fi = new FileInfo(path + "\\Database\\update.sql");
+                fi = new FileInfo(Path.Combine(path, "Database", "update.sql"));
             }
 
             string strSql = string.Empty;

@@ -1,0 +1,1 @@
+-- country data: none is needed yet

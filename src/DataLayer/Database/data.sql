@@ -1,0 +1,1 @@
+INSERT INTO DBVersion (version, app) VALUES ('VERSION_NUMBER', 'access');

@@ -1,0 +1,1 @@
+-- changes since the previous version: none yet
