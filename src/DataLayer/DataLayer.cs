@@ -674,7 +674,7 @@ namespace DataLayer
             {
                 Directory.CreateDirectory(picturesLocation);
             }
-            string imageName = picturesLocation + @"\" + strFileName;
+            string imageName = Path.Combine(picturesLocation, strFileName);
             if (!IsInsideFolder(picturesLocation, imageName))
             {
                 AccessUtils.AccessUtils.Log.Error("saveEmployeePicture: invalid file name " + strFileName);
