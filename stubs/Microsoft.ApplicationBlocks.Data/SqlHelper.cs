@@ -14,10 +14,7 @@ namespace Microsoft.ApplicationBlocks.Data
 
         private static SqlCommand PrepareCommand(SqlConnection connection, CommandType commandType, string commandText, SqlParameter[] commandParameters)
         {
-            if (connection.State != ConnectionState.Open)
-            {
-                connection.Open();
-            }
+            connection.Open();
             SqlCommand command = new SqlCommand(commandText, connection);
             command.CommandType = commandType;
             if (commandParameters != null)
