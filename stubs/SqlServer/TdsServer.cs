@@ -5,7 +5,6 @@
 // Start: mono SqlServer.exe <port> <data folder>
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
@@ -103,7 +102,7 @@ namespace SqlServer
                         else if (type == BatchPacket)
                         {
                             int headers = BitConverter.ToInt32(message, 0);
-                            Execute(database, () => Encoding.Unicode.GetString(message, headers, message.Length - headers), null, tokens, DoneToken, DoneToken);
+                            Execute(database, () => Encoding.Unicode.GetString(message, headers, message.Length - headers), new List<SQLiteParameter>(), tokens, DoneToken, DoneToken);
                         }
                         else if (type == RpcPacket)
                         {
@@ -334,10 +333,7 @@ namespace SqlServer
             }
             using (SQLiteCommand command = new SQLiteCommand(sql, database))
             {
-                if (parameters != null)
-                {
-                    command.Parameters.AddRange(parameters.ToArray());
-                }
+                command.Parameters.AddRange(parameters.ToArray());
                 using (SQLiteDataReader reader = command.ExecuteReader())
                 {
                     do
