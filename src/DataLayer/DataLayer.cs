@@ -386,7 +386,10 @@ namespace DataLayer
                     {
                         try
                         {
-                            this.InsertQuery(array[i]);
+                            // -3: the statement ran without a row count (DDL); -1 and -2: it failed
+                            int inserted = this.InsertCommandQuery(array[i]);
+                            if (inserted == -1 || inserted == -2)
+                                throw new Exception("Error executing insert Query!!");
                         }
                         catch (Exception ex)
                         {
@@ -1114,7 +1117,7 @@ namespace DataLayer
                     { }
 
 
-                    if (strSql.ToUpper().Contains("INSERT") || strSql.Contains("UPDATE") || strSql.Contains("DELETE"))
+                    if (strSql.ToUpper().Contains("INSERT") || strSql.ToUpper().Contains("UPDATE") || strSql.ToUpper().Contains("DELETE"))
                     {
                         string syncInsert = "INSERT INTO [SyncToServer] ([oid],[query],[crt_at],[upl_at],[state]) " +
                                             "VALUES ('{0}', '{1}', '{2}', '{3}', 0) ";

@@ -51,8 +51,8 @@ namespace DataLayer.Tests
             string[] statements =
             {
                 "INSERT INTO Employees (idEmployees, number) VALUES ('1', 10)",
-                "UPDATE Employees SET number = 11 WHERE idEmployees = '1'",
-                "DELETE FROM Employees WHERE idEmployees = '1'"
+                "update Employees set number = 11 WHERE idEmployees = '1'",
+                "Delete From Employees WHERE idEmployees = '1'"
             };
             try
             {

@@ -48,6 +48,11 @@ namespace DataLayer.Tests
             string noScripts = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), StandIn.NewDatabaseName())).FullName;
             Assert.False(dataLayer.CheckDatabaseVersion("3.0.0", noScripts));
             Assert.Equal("1.0.0", dataLayer.GetDatabaseVersion());
+
+            Directory.CreateDirectory(Path.Combine(noScripts, "Database"));
+            File.WriteAllText(Path.Combine(noScripts, "Database", "update.sql"), "UPDATE NoSuchTable SET version = '3.0.0'");
+            Assert.False(dataLayer.CheckDatabaseVersion("3.0.0", noScripts));
+            Assert.Equal("1.0.0", dataLayer.GetDatabaseVersion());
         }
     }
 }
