@@ -22,7 +22,7 @@ namespace DataLayer
         };
 
         private string _sqlConnection;
-        private bool _accessDoneSQLite;
+        private bool _useSQLite;
         private SQLiteConnector sqliteConnector;
 
         public string CloudConnectionString
@@ -53,10 +53,10 @@ namespace DataLayer
             {
                 try
                 {
-                    string[] x = sqlConnection.Split(';');
-                    if (x.Length > 3)
+                    string[] connectionParts = sqlConnection.Split(';');
+                    if (connectionParts.Length > 3)
                     {
-                        MasterConnectionString = string.Format("{0};{1};{2}", x[0], x[2], x[3]);
+                        MasterConnectionString = string.Format("{0};{1};{2}", connectionParts[0], connectionParts[2], connectionParts[3]);
                     }
                 }
                 catch (Exception ex)
@@ -70,11 +70,11 @@ namespace DataLayer
             if (UseSQLLite)
             {
                 sqliteConnector = new SQLiteConnector(sqlConnection);
-                _accessDoneSQLite = true;
+                _useSQLite = true;
             }
             else
             {
-                _accessDoneSQLite = false;
+                _useSQLite = false;
                 _sqlConnection = sqlConnection;
             }
 
@@ -438,8 +438,8 @@ namespace DataLayer
                         //UPDATE
                         try
                         {
-                            string[] zVersionParts = appVersion.Split('.');
-                            long currentVersion = (((int.Parse(zVersionParts[0]) * 10000000) + (int.Parse(zVersionParts[1]) * 10000) + (int.Parse(zVersionParts[2]))));
+                            string[] appVersionParts = appVersion.Split('.');
+                            long currentVersion = (((int.Parse(appVersionParts[0]) * 10000000) + (int.Parse(appVersionParts[1]) * 10000) + (int.Parse(appVersionParts[2]))));
                             string[] databaseVersionParts = databaseVersion.ToString().Split('.');
                             long databaseCurrentVersion = (((int.Parse(databaseVersionParts[0]) * 10000000) + (int.Parse(databaseVersionParts[1]) * 10000) + (int.Parse(databaseVersionParts[2]))));
                             if (currentVersion > databaseCurrentVersion)
@@ -539,7 +539,7 @@ namespace DataLayer
         {
             get
             {
-                return _accessDoneSQLite;
+                return _useSQLite;
             }
         }
 
@@ -576,7 +576,7 @@ namespace DataLayer
         public DataTable SelectQuery(string query)
         {
             DataSet ds = new DataSet();
-            if (_accessDoneSQLite)
+            if (_useSQLite)
             {
                 ds = sqliteConnector.GetFromSQLiteDB(query);
             }
@@ -592,7 +592,7 @@ namespace DataLayer
         public DataTable SelectQueryMaster(string query)
         {
             DataSet ds = new DataSet();
-            if (_accessDoneSQLite)
+            if (_useSQLite)
             {
                 ds = sqliteConnector.GetFromSQLiteDB(query);
             }
@@ -607,7 +607,7 @@ namespace DataLayer
 
         public int InsertQuery(string query)
         {
-            if (_accessDoneSQLite)
+            if (_useSQLite)
             {
                 return sqliteConnector.addUpdateSQLiteDB(query);
             }
@@ -619,7 +619,7 @@ namespace DataLayer
 
         public int InsertCommandQuery(string query)
         {
-            if (_accessDoneSQLite)
+            if (_useSQLite)
             {
                 return sqliteConnector.addUpdateSQLiteDB(query);
             }
@@ -636,7 +636,7 @@ namespace DataLayer
 
         public string InsertQuery(string query, string primaryKey)
         {
-            if (_accessDoneSQLite)
+            if (_useSQLite)
             {
                 return sqliteConnector.addUpdateSQLiteDB(query).ToString();
             }
@@ -648,7 +648,7 @@ namespace DataLayer
 
         public int DeleteQuery(string query)
         {
-            if (_accessDoneSQLite)
+            if (_useSQLite)
             {
                 return sqliteConnector.addUpdateSQLiteDB(query);
             }
@@ -660,7 +660,7 @@ namespace DataLayer
 
         public int UpdateQuery(string query)
         {
-            if (_accessDoneSQLite)
+            if (_useSQLite)
             {
                 return sqliteConnector.addUpdateSQLiteDB(query);
             }

@@ -18,7 +18,7 @@ namespace DataLayer
         {
             SQLiteCommand objCommand;
             SQLiteDataReader objReader = null;
-            DataTable obj = new DataTable();
+            DataTable objTable = new DataTable();
             try
             {
                 sql = sql.Replace("SET DATEFORMAT ymd ", "");
@@ -36,12 +36,12 @@ namespace DataLayer
                 objConnectionSQLite.Open();
                 objCommand = new SQLiteCommand(sql, objConnectionSQLite);
                 objReader = objCommand.ExecuteReader();
-                obj.Load(objReader);
+                objTable.Load(objReader);
                 objReader.Close();
                 objConnectionSQLite.Close();
 
                 System.Data.DataSet objDataSet = new DataSet();
-                objDataSet.Tables.Add(obj);
+                objDataSet.Tables.Add(objTable);
                 return objDataSet;
             }
             catch
