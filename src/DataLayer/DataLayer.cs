@@ -440,7 +440,7 @@ namespace DataLayer
                         {
                             string[] appVersionParts = appVersion.Split('.');
                             long currentVersion = (((int.Parse(appVersionParts[0]) * 10000000) + (int.Parse(appVersionParts[1]) * 10000) + (int.Parse(appVersionParts[2]))));
-                            string[] databaseVersionParts = databaseVersion.ToString().Split('.');
+                            string[] databaseVersionParts = databaseVersion.Split('.');
                             long databaseCurrentVersion = (((int.Parse(databaseVersionParts[0]) * 10000000) + (int.Parse(databaseVersionParts[1]) * 10000) + (int.Parse(databaseVersionParts[2]))));
                             if (currentVersion > databaseCurrentVersion)
                             {
@@ -948,7 +948,7 @@ namespace DataLayer
         public int PerformInsertQuery(string query)
         {
             
-            if (_sqlConnection == "") return -1;
+            if (_sqlConnection == "") return (int)QueryResult.ERROR;
             try
             {
                 query = query.Replace("'NULL'", "NULL");
@@ -1008,10 +1008,9 @@ namespace DataLayer
             try
             {
                 query = query.Replace("'NULL'", "NULL");
-                int i = 0;
                 using (SqlConnection con = new SqlConnection(_sqlConnection))
                 {
-                    i = SqlHelper.ExecuteNonQuery(con, CommandType.Text, query);
+                    SqlHelper.ExecuteNonQuery(con, CommandType.Text, query);
                 }
                 result = ((int)QueryResult.SUCCESS).ToString();
             }
@@ -1028,7 +1027,7 @@ namespace DataLayer
 
         public int PerformDeleteQuery(string query)
         {
-            if (_sqlConnection == "") return -1;
+            if (_sqlConnection == "") return (int)QueryResult.ERROR;
             try
             {
                 query = query.Replace("'NULL'", "NULL");
@@ -1055,7 +1054,7 @@ namespace DataLayer
 
         public int PerformUpdateQuery(string query)
         {
-            if (_sqlConnection == "") return -1;
+            if (_sqlConnection == "") return (int)QueryResult.ERROR;
             try
             {
                 query = query.Replace("'NULL'", "NULL");
@@ -1081,7 +1080,7 @@ namespace DataLayer
 
         public int ExecuteNonQuery(SqlCommand command)
         {
-            if (_sqlConnection == "") return -1;
+            if (_sqlConnection == "") return (int)QueryResult.ERROR;
             int result = 0;
             try
             {

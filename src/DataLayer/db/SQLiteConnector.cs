@@ -95,7 +95,7 @@ namespace DataLayer
 
 
             }
-            catch (Exception e)
+            catch
             {
                 if (objTransaction != null)
                 {
